@@ -1,12 +1,13 @@
 /*
- * Holds the update base address and the version and executable addresses built from it.
+ * Holds the update base address and the version and executable addresses built from it. The
+ * environment variable PUBGTOOL_UPDATE_URL, when set, replaces the base address.
  */
 namespace PubgTool
 {
     internal static class WebsiteUpdateSource
     {
-        internal const string BaseUrl = "https://torretor.example/updates/pubg/";
-        internal const string VersionUrl = BaseUrl + "version.txt";
-        internal const string DownloadUrl = BaseUrl + "PubgTool.exe";
+        internal static readonly string BaseUrl = System.Environment.GetEnvironmentVariable("PUBGTOOL_UPDATE_URL") ?? "https://torretor.example/updates/pubg/";
+        internal static readonly string VersionUrl = BaseUrl + "version.txt";
+        internal static readonly string DownloadUrl = BaseUrl + "PubgTool.exe";
     }
 }
