@@ -71,5 +71,22 @@ namespace ExternalUpdater.Tests
                 Assert.True(child.Width >= TextRenderer.MeasureText(child.Text, menu.Font).Width + 40);
             }
         }
+
+        [Fact]
+        public void OnlyControlsOverAWallpaperBackdropDrawIt()
+        {
+            using (var backdrop = new GlassPanel { WallpaperBackdrop = true, Size = new Size(200, 100) })
+            using (var plain = new GlassPanel { Size = new Size(200, 100) })
+            using (var bitmap = new Bitmap(200, 100))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                var inside = new Label { Bounds = new Rectangle(10, 10, 50, 20) };
+                var outside = new Label { Bounds = new Rectangle(10, 10, 50, 20) };
+                backdrop.Controls.Add(inside);
+                plain.Controls.Add(outside);
+                Assert.True(GlassTheme.DrawDashboardWallpaper(inside, graphics));
+                Assert.False(GlassTheme.DrawDashboardWallpaper(outside, graphics));
+            }
+        }
     }
 }
