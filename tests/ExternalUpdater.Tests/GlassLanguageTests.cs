@@ -11,9 +11,10 @@ namespace ExternalUpdater.Tests
         [Fact]
         public void EnglishModeTranslatesTheUpdaterAndArabicRestoresIt()
         {
-            typeof(Program).GetMethod("BuildForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            var form = (Form)typeof(Program).GetField("form", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var status = (Label)typeof(Program).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static;
+            typeof(Program).GetMethod("BuildForm", hidden).Invoke(null, null);
+            var form = (Form)typeof(Program).GetField("form", hidden).GetValue(null);
+            var status = (Label)typeof(Program).GetField("status", hidden).GetValue(null);
             Label title = form.Controls.OfType<Label>().First();
             int changes = 0, revision = GlassLanguage.Revision;
             System.Action counter = () => changes++;

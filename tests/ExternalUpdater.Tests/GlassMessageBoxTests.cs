@@ -7,9 +7,16 @@ namespace ExternalUpdater.Tests
 {
     public class GlassMessageBoxTests
     {
-        static string[] Captions(Form dialog)
+        /// <summary>The button captions of a YesNo dialog, read while it shows.</summary>
+        static string[] YesNoCaptions()
         {
-            return dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).SelectMany(c => c.Controls.OfType<GlassButton>()).Select(b => b.Text).ToArray();
+            string[] captions = null;
+            Ui.Answer(() => GlassMessageBox.Show("?", "Test", MessageBoxButtons.YesNo), dialog =>
+            {
+                captions = dialog.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).SelectMany(c => c.Controls.OfType<GlassButton>()).Select(b => b.Text).ToArray();
+                dialog.Close();
+            });
+            return captions;
         }
 
         [Fact]
@@ -23,15 +30,12 @@ namespace ExternalUpdater.Tests
         [Fact]
         public void ButtonTextsFollowTheLanguage()
         {
-            string[] captions = null;
-            Ui.Answer(() => GlassMessageBox.Show("?", "Test", MessageBoxButtons.YesNo), d => { captions = Captions(d); d.Close(); });
-            Assert.Equal(new[] { "نعم", "لا" }, captions);
+            Assert.Equal(new[] { "نعم", "لا" }, YesNoCaptions());
             GlassTheme.PreviewMode = true;
             GlassLanguage.SetLanguage(false);
             try
             {
-                Ui.Answer(() => GlassMessageBox.Show("?", "Test", MessageBoxButtons.YesNo), d => { captions = Captions(d); d.Close(); });
-                Assert.Equal(new[] { "Yes", "No" }, captions);
+                Assert.Equal(new[] { "Yes", "No" }, YesNoCaptions());
             }
             finally { GlassLanguage.SetLanguage(true); }
         }
