@@ -297,8 +297,9 @@ namespace PubgTool
                 dialog.KeyDown += (sender, args) => { if (args.KeyCode == Keys.Escape) { dialog.DialogResult = DismissResult(results); dialog.Close(); } };
                 DialogResult answered = owner == null ? dialog.ShowDialog() : dialog.ShowDialog(owner);
                 // A dialog closed without any button, for example from the window frame, reports
-                // `None`, which is mapped to the same result Escape would give.
-                return answered == DialogResult.None ? DismissResult(results) : answered;
+                // `Cancel` (or `None`) even when it has no Cancel button, so any result outside the
+                // button set is mapped to the same result Escape would give.
+                return results.Contains(answered) ? answered : DismissResult(results);
             }
         }
 

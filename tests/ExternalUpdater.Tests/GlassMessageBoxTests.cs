@@ -23,6 +23,7 @@ namespace ExternalUpdater.Tests
         public void KeysAndClicksGiveTheButtonsResult()
         {
             Assert.Equal(DialogResult.No, Ui.Answer(() => GlassMessageBox.Show("Delete?", "Test", MessageBoxButtons.YesNo), d => Ui.Press(d, Keys.Escape)));
+            Assert.Equal(DialogResult.No, Ui.Answer(() => GlassMessageBox.Show("Delete?", "Test", MessageBoxButtons.YesNo), d => d.Close()));
             Assert.Equal(DialogResult.No, Ui.Answer(() => GlassMessageBox.Show("Save?", "Test", MessageBoxButtons.YesNoCancel, MessageBoxDefaultButton.Button2), d => Ui.Press(d, Keys.Enter)));
             Assert.Equal(DialogResult.OK, Ui.Answer(() => GlassMessageBox.Show("Done"), d => d.AcceptButton.PerformClick()));
         }
