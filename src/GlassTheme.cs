@@ -168,12 +168,13 @@ namespace PubgTool {
                     Color light = dashboardDesign == 0 ? Color.FromArgb(72, 244, 66, 82) : dashboardDesign == 1 ? Color.FromArgb(46, 214, 224, 236) : Color.FromArgb(86, 70, 215, 248);
                     Color shadow = dashboardDesign == 1 ? Color.FromArgb(18, 214, 224, 236) : Color.FromArgb(34, 142, 82, 255);
                     // Starts off-canvas so the gradient begins beyond the top-left corner.
-                    // Example: 800x600 gives x=-160, y=-120, width 600, height 900.
-                    var sunbeam = new Rectangle(-cache.Size.Width / 5, -cache.Size.Height / 5, cache.Size.Width * 3 / 4, cache.Size.Height * 3 / 2);
+                    // Example: 800x600 gives x=-160, y=-120, width 600, height 900. Both beams keep
+                    // at least one pixel, since a gradient brush rejects an empty rectangle.
+                    var sunbeam = new Rectangle(-cache.Size.Width / 5, -cache.Size.Height / 5, Math.Max(1, cache.Size.Width * 3 / 4), cache.Size.Height * 3 / 2);
                     using (var brush = new LinearGradientBrush(sunbeam, light, Color.FromArgb(0, light), LinearGradientMode.Horizontal)) render.FillRectangle(brush, sunbeam);
                     // Covers the lower half and fades from transparent to the shadow tint towards
                     // the bottom.
-                    var blueBeam = new Rectangle(0, cache.Size.Height / 2, cache.Size.Width, cache.Size.Height / 2);
+                    var blueBeam = new Rectangle(0, cache.Size.Height / 2, cache.Size.Width, Math.Max(1, cache.Size.Height / 2));
                     using (var brush = new LinearGradientBrush(blueBeam, Color.FromArgb(0, shadow), shadow, LinearGradientMode.Vertical)) render.FillRectangle(brush, blueBeam);
                 }
             }

@@ -86,6 +86,8 @@ namespace ExternalUpdater.Tests
                 plain.Controls.Add(outside);
                 Assert.True(GlassTheme.DrawDashboardWallpaper(inside, graphics));
                 Assert.False(GlassTheme.DrawDashboardWallpaper(outside, graphics));
+                backdrop.Size = new Size(1, 1);
+                Assert.True(GlassTheme.DrawDashboardWallpaper(inside, graphics));
             }
         }
     }
