@@ -92,7 +92,7 @@ namespace ExternalUpdater.Tests
                 {
                     for (int i = 0; i < 300 && site.Requests == 0; i++) Thread.Sleep(100);
                     Assert.Equal(1, site.Requests);
-                    // The updater now waits on its error dialog instead of exiting.
+                    // The updater stays open on its error dialog until the user closes it.
                     Assert.False(run.WaitForExit(3000));
                     Assert.Equal(Old, File.ReadAllBytes(target));
                     Assert.Equal(new[] { target }, Directory.GetFiles(folder));
