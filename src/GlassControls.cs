@@ -390,7 +390,7 @@ namespace PubgTool
             // The height grows by the 42-pixel header and both sides are clamped to the screen's
             // working area; AutoScrollMinSize keeps the original content size, so a clamped dialog
             // scrolls instead of cutting off controls.
-            ClientSize = new Size(Math.Min(clientSize.Width, available.Width), Math.Min(clientSize.Height + 42, available.Height));
+            ClientSize = new Size(Math.Min(clientSize.Width, available.Width), Math.Min(clientSize.Height + header.Height, available.Height));
             content.AutoScrollMinSize = clientSize;
             ResumeLayout(true);
         }

@@ -253,7 +253,7 @@ namespace PubgTool
                 // The height follows the measured text, clamped between 245 and 570. Text 60
                 // pixels tall gives 210, which is raised to 245; text 500 pixels tall gives 650,
                 // which is cut to 570.
-                dialog.ClientSize = new Size(570, Math.Max(245, Math.Min(570, 150 + messageHeight)));
+                dialog.ClientSize = new Size(dialogWidth, Math.Max(245, Math.Min(570, 150 + messageHeight)));
                 dialog.FormBorderStyle = FormBorderStyle.None;
                 dialog.StartPosition = owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent;
                 dialog.ShowInTaskbar = owner == null;
